@@ -34,6 +34,12 @@ namespace J_Desktop
 
 		private EndPoint m_endPoint;
 
+		public Connection(String strAddress, Int32 iPort, String strUsername, String strPassword)
+		{
+			m_Buffer = new byte[BUFFER_SIZE];
+			Login(strUsername, strPassword, strAddress, iPort);
+		}
+
 		public void Dispose()
 		{
 			if (DesktopImage != null)

@@ -266,6 +266,7 @@ namespace J_Desktop
 			this.bar.Buttons.Add(this.butKeyboard);
 			this.bar.Buttons.Add(this.butSendText);
 			this.bar.ImageList = this.imageList1;
+			this.bar.Dock = System.Windows.Forms.DockStyle.Bottom;
 			this.bar.ButtonClick += new System.Windows.Forms.ToolBarButtonClickEventHandler(this.bar_ButtonClick);
 			// 
 			// butLight
@@ -453,7 +454,7 @@ namespace J_Desktop
 			// frmDesktop
 			// 
 			this.BackColor = System.Drawing.Color.DarkSeaGreen;
-			this.ClientSize = new System.Drawing.Size(240, 287);
+			this.ClientSize = new System.Drawing.Size(240, 300);
 			this.Controls.Add(this.pnlSeparator);
 			this.Controls.Add(this.pnlUpper);
 			this.Controls.Add(this.txtText);
@@ -622,6 +623,24 @@ namespace J_Desktop
 		}
 
 
+
+
+		/// <summary>
+		/// The press position is kept for picDesktop_MouseUp. A first press starts the hold count
+		/// that turns a long press into a right-click; a press while a first tap is parked is the
+		/// second tap of a double-click, so the parked tap stops waiting and the release sends it.
+		/// </summary>
+		private void picDesktop_MouseDown(object sender, System.Windows.Forms.MouseEventArgs e)
+		{
+			m_mouseDownPos = new Point(e.X, e.Y);
+			if (m_iClicks > 0) {
+				timer1.Enabled = false;
+				m_iClicks++;
+			} else {
+				m_iMilliseconds = 0;
+				timer1.Enabled = true;
+			}
+		}
 
 
 		private void picDesktop_MouseUp(object sender, System.Windows.Forms.MouseEventArgs e)

@@ -1,6 +1,8 @@
 using System;
 using System.Drawing;
+using System.Net;
 using System.Windows.Forms;
+using J_Desktop.com.j_desktop.www;
 
 using Microsoft.Win32;
 using Microsoft.WindowsCE.Forms; 
@@ -324,6 +326,51 @@ namespace J_Desktop
         private void butClose_Click(object sender, EventArgs e)
         {
             Close();
+        }
+
+        /// <summary>
+        /// Opens the desktop with the chosen settings. With Automatic Discovery the address comes
+        /// from the discovery service, asked through NoKeepAliveWebRequestCreate: its one-letter
+        /// prefix is put before the service's Url and dropped again when the request is made.
+        /// </summary>
+        private void butLogin_Click(object sender, EventArgs e)
+        {
+            string strAddress = txtAddress.Text;
+            if (chkMyDesktop.Checked)
+            {
+                try
+                {
+                    WebRequest.RegisterPrefix("x", new NoKeepAliveWebRequestCreate());
+                    General general = new General();
+                    general.Url = "x" + general.Url;
+                    strAddress = general.RetrieveIP(txtMyDesktopEmail.Text, txtMyDesktopPassword.Text);
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show("Automatic Discovery failed\n" + ex.Message, "Automatic Discovery", MessageBoxButtons.OK, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button1);
+                    return;
+                }
+            }
+
+            // "640x480x256" is width, height and colours; "No Change" asks for no home resolution.
+            string[] arrResolution = cmbResolution.Text.Split('x');
+            string[] arrHomeRes = cmbHomeRes.Text.Split('x');
+
+            frmDesktop frm = new frmDesktop();
+            frm.Address = strAddress;
+            frm.Port = Convert.ToInt32(txtPort.Text);
+            frm.Username = txtUsername.Text;
+            frm.Password = txtPassword.Text;
+            frm.DesktopSize = new Size(Convert.ToInt32(arrResolution[0]), Convert.ToInt32(arrResolution[1]));
+            frm.Colors = Convert.ToInt32(arrResolution[2]);
+            if (arrHomeRes.Length == 2)
+            {
+                frm.ServerResize = new Size(Convert.ToInt32(arrHomeRes[0]), Convert.ToInt32(arrHomeRes[1]));
+            }
+            frm.Landscape = chkLandscape.Enabled && chkLandscape.Checked;
+            frm.GlobalSettings = m_Settings;
+            frm.ShowDialog();
+            frm.Dispose();
         }
 
         private void butHelp_Click(object sender, EventArgs e)
