@@ -31,6 +31,8 @@ namespace DesktopServerStandIn
         public string Keys = "";
         public string Window = "";
         public string Upload = "";
+        /// <summary>The last request's W, H, C and O fields as received.</summary>
+        public string Header = "";
         /// <summary>Every command as received, in order; discovery requests as "HTTP: " lines.</summary>
         public List<string> Received = new List<string>();
         /// <summary>Clicks and drags as "LC 320,10" or "DD 10,20 50,60", in server coordinates.</summary>
@@ -117,6 +119,7 @@ namespace DesktopServerStandIn
             MemoryStream answer = new MemoryStream();
             lock (this)
             {
+                Header = head;
                 if (!Handle(strSession, strCommand, upload, view, answer)) return;
             }
             stream.Write(BitConverter.GetBytes((int)answer.Length), 0, 4);
