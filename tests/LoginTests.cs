@@ -132,7 +132,7 @@ public class LoginTests
         Ui.Click(login, "butLogin");
         Ui.Check();
         Assert.True(bShown);
-        Assert.Matches("HTTP: POST http://www.service-host.example/General.asmx .*close", server.Received[0]);
+        Assert.Matches("POST http://www.service-host.example/General.asmx .*close", server.Discovery[0]);
 
         Ui.Get<TextBox>(login, "txtMyDesktopPassword").Text = "wrong";
         string strShown = "";

@@ -33,8 +33,10 @@ namespace DesktopServerStandIn
         public string Upload = "";
         /// <summary>The last request's W, H, C and O fields as received.</summary>
         public string Header = "";
-        /// <summary>Every command as received, in order; discovery requests as "HTTP: " lines.</summary>
+        /// <summary>Every command as received, in order.</summary>
         public List<string> Received = new List<string>();
+        /// <summary>Every discovery request line, with its Connection header.</summary>
+        public List<string> Discovery = new List<string>();
         /// <summary>Clicks and drags as "LC 320,10" or "DD 10,20 50,60", in server coordinates.</summary>
         public List<string> Marks = new List<string>();
 
@@ -360,8 +362,8 @@ namespace DesktopServerStandIn
                 if (name == "connection" || name == "proxy-connection") strConnection = line;
                 if (name == "expect") stream.Write(Encoding.ASCII.GetBytes("HTTP/1.1 100 Continue\r\n\r\n"), 0, 25);
             }
-            string strLog = "HTTP: " + lines[0] + (strConnection != "" ? " (" + strConnection + ")" : "");
-            Console.WriteLine(strLog);
+            string strLog = lines[0] + (strConnection != "" ? " (" + strConnection + ")" : "");
+            Console.WriteLine("HTTP: " + strLog);
 
             XmlDocument request = new XmlDocument();
             request.LoadXml(Encoding.UTF8.GetString(ReadExactly(stream, iLength)));
@@ -379,7 +381,7 @@ namespace DesktopServerStandIn
                 strStatus = "500 Internal Server Error";
                 strBody = "<soap:Fault><faultcode>soap:Client</faultcode><faultstring>Unknown e-mail or password.</faultstring></soap:Fault>";
             }
-            lock (this) Received.Add(strLog);
+            lock (this) Discovery.Add(strLog);
             byte[] body = Encoding.UTF8.GetBytes("<?xml version=\"1.0\" encoding=\"utf-8\"?><soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Body>"
                 + strBody + "</soap:Body></soap:Envelope>");
             byte[] answer = Encoding.ASCII.GetBytes(string.Format("HTTP/1.1 {0}\r\nContent-Type: text/xml; charset=utf-8\r\nContent-Length: {1}\r\nConnection: close\r\n\r\n", strStatus, body.Length));
