@@ -9,7 +9,7 @@ namespace J_Desktop
     /// </summary>
     public class frmHelp : System.Windows.Forms.Form
     {
-        private System.Windows.Forms.TextBox txtHelp;
+        protected System.Windows.Forms.TextBox txtHelp;
 
         public frmHelp()
         {
@@ -35,6 +35,7 @@ namespace J_Desktop
             this.txtHelp.Location = new System.Drawing.Point(0, 0);
             this.txtHelp.Multiline = true;
             this.txtHelp.ReadOnly = true;
+            this.txtHelp.TabStop = false;
             this.txtHelp.ScrollBars = System.Windows.Forms.ScrollBars.Vertical;
             this.txtHelp.Size = new System.Drawing.Size(240, 268);
             this.txtHelp.Text = "Tap: left click. Tap twice, or push D first: double click. Hold until the sound, or push R first: right click. Tap and drag: drag and drop.\r\n" +

@@ -84,13 +84,7 @@ public class LoginTests
     public void AWrongPasswordOrAClosedPortShowsAMessageAndReturnsToTheLogin()
     {
         var server = Ui.Server();
-        frmLogin login = new frmLogin();
-        login.Show();
-        Ui.Get<TextBox>(login, "txtAddress").Text = "localhost";
-        Ui.Get<TextBox>(login, "txtPort").Text = server.Port.ToString();
-        Ui.Get<TextBox>(login, "txtUsername").Text = Ui.User;
-        Ui.Get<TextBox>(login, "txtPassword").Text = "wrong";
-        Ui.Get<CheckBox>(login, "chkMyDesktop").Checked = false;
+        frmLogin login = Ui.LoginForm(server, "wrong");
         string strShown = "";
         Ui.Message("Server error", text =>
         {
@@ -118,12 +112,8 @@ public class LoginTests
         var server = Ui.Server();
         int iDiscoveryPort = server.StartDiscovery(0, "alice@example.org", "mail-pw");
         Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + iDiscoveryPort);
-        frmLogin login = new frmLogin();
-        login.Show();
+        frmLogin login = Ui.LoginForm(server, Ui.Password);
         Ui.Get<TextBox>(login, "txtAddress").Text = "unused.example";
-        Ui.Get<TextBox>(login, "txtPort").Text = server.Port.ToString();
-        Ui.Get<TextBox>(login, "txtUsername").Text = Ui.User;
-        Ui.Get<TextBox>(login, "txtPassword").Text = Ui.Password;
         Ui.Get<CheckBox>(login, "chkMyDesktop").Checked = true;
         Ui.Get<TextBox>(login, "txtMyDesktopEmail").Text = "alice@example.org";
         Ui.Get<TextBox>(login, "txtMyDesktopPassword").Text = "mail-pw";

@@ -121,20 +121,27 @@ public static class Ui
     /// </summary>
     public static void Login(DesktopServer server, string strResolution, bool bLandscape, Action<frmDesktop> work, string strHomeRes = "No Change")
     {
+        frmLogin login = LoginForm(server, Password);
+        Get<ComboBox>(login, "cmbResolution").Text = strResolution;
+        Get<CheckBox>(login, "chkLandscape").Checked = bLandscape;
+        Get<ComboBox>(login, "cmbHomeRes").Text = strHomeRes;
+        When<frmDesktop>(work);
+        Click(login, "butLogin");
+        login.Close();
+        Check();
+    }
+
+    /// <summary>The login form shown, filled in for the server with this password.</summary>
+    public static frmLogin LoginForm(DesktopServer server, string strPassword)
+    {
         frmLogin login = new frmLogin();
         login.Show();
         Get<TextBox>(login, "txtAddress").Text = "localhost";
         Get<TextBox>(login, "txtPort").Text = server.Port.ToString();
         Get<TextBox>(login, "txtUsername").Text = User;
-        Get<TextBox>(login, "txtPassword").Text = Password;
-        Get<ComboBox>(login, "cmbResolution").Text = strResolution;
-        Get<CheckBox>(login, "chkLandscape").Checked = bLandscape;
-        Get<ComboBox>(login, "cmbHomeRes").Text = strHomeRes;
+        Get<TextBox>(login, "txtPassword").Text = strPassword;
         Get<CheckBox>(login, "chkMyDesktop").Checked = false;
-        When<frmDesktop>(work);
-        Click(login, "butLogin");
-        login.Close();
-        Check();
+        return login;
     }
 
     public static void Click(Form form, string strButton)
