@@ -7,9 +7,14 @@ using DesktopServerStandIn;
 using J_Desktop;
 using Xunit;
 
-public class DesktopTests
+public class DesktopTests : IDisposable
 {
     private readonly DesktopServer m_Server = Ui.Server();
+
+    public void Dispose()
+    {
+        m_Server.Stop();
+    }
 
     private static void Tap(frmDesktop desktop, int x, int y, int iHoldMilliseconds)
     {
