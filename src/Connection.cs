@@ -144,9 +144,10 @@ namespace J_Desktop
 							{
 								if (dlg.ShowDialog() == DialogResult.OK)
 								{
-									FileStream stream = new FileStream(dlg.FileName, FileMode.Create, FileAccess.Write, FileShare.Write);
-									myPacket.ReadStreamPacket(stream);
-									stream.Close();
+									using (FileStream stream = new FileStream(dlg.FileName, FileMode.Create, FileAccess.Write, FileShare.Write))
+									{
+										myPacket.ReadStreamPacket(stream);
+									}
 								} else {
 									myPacket.Skip();
 								}
@@ -198,6 +199,7 @@ namespace J_Desktop
 				if (ipAddress == null)
 				{
 					MessageBox.Show("Host not found.", "Open Connection", MessageBoxButtons.OK, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button1);
+					newConnection.Close();
 					return null;
 				}
 
@@ -254,6 +256,7 @@ namespace J_Desktop
 			OverlapImage = null;
 
 			g_desktop.Dispose();
+			att.Dispose();
 		}
 
 		public string DecodeString(string strEncodedText)

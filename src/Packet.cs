@@ -100,6 +100,7 @@ namespace J_Desktop
             {
                 int p = m_Socket.Receive(m_Buffer, 0,
                     Math.Min(iTotalSize, m_BufferSize), SocketFlags.None);
+                if (p == 0) throw new Exception("Connection closed");
                 sm.Write(m_Buffer, 0, p);
                 iTotalSize -= p;
             }
@@ -123,6 +124,7 @@ namespace J_Desktop
                 {
                     int p = m_Socket.Receive(m_Buffer, 0,
                         Math.Min(iTotalSize, m_BufferSize), SocketFlags.None);
+                    if (p == 0) throw new Exception("Connection closed");
                     stream.Write(m_Buffer, 0, p);
                     iTotalSize -= p;
 
@@ -145,6 +147,7 @@ namespace J_Desktop
             {
                 int p = m_Socket.Receive(m_Buffer, 0,
                     Math.Min(iTotalSize, m_BufferSize), SocketFlags.None);
+                if (p == 0) throw new Exception("Connection closed");
                 iTotalSize -= p;
             }
         }
@@ -178,6 +181,7 @@ namespace J_Desktop
             {
                 int p = m_Socket.Receive(m_Buffer, 0,
                     Math.Min(iTotalSize, m_BufferSize), SocketFlags.None);
+                if (p == 0) throw new Exception("Connection closed");
                 for (int i = 0; i < p; i++)
                 {
                     strBuilder.Append(Convert.ToChar(m_Buffer[i]));

@@ -79,6 +79,7 @@ namespace J_Desktop
 			Stream stream = this.GetType ().Assembly.GetManifestResourceStream (resource);
             m_soundBytes = new byte[stream.Length];
             stream.Read(m_soundBytes, 0, (int)stream.Length);
+            stream.Close();
 		}
 			
 		/// <summary>

@@ -81,6 +81,7 @@ namespace J_Desktop
 		private Pen m_Pen;
 
 		private const int C_MAX_UPPER_HEIGHT = 260;
+		private const int C_MIN_UPPER_HEIGHT = 40; //keeps the scroll track longer than its cursor
 		private const int C_SCREEN_HEIGHT = 240+32; //SIP visible
 		public Settings GlobalSettings;
 		
@@ -808,6 +809,8 @@ namespace J_Desktop
 
 		private string IntToHexInt3(int i)
 		{
+			// A release outside the picture gives a negative value, which is sent as 0.
+			if (i < 0) i = 0;
 			string result = i.ToString("x");
 			// The value is zero-padded to three digits; a value of 0x1000 or more gives four
 			// digits and shifts every field after it.
@@ -903,9 +906,10 @@ namespace J_Desktop
 			if (m_bDraggingSeparator) 
 			{
 				// e.Y is relative to the separator, so the new height is its top plus the drag
-				// offset, capped at C_MAX_UPPER_HEIGHT. There is no lower cap.
+				// offset, kept between C_MIN_UPPER_HEIGHT and C_MAX_UPPER_HEIGHT.
 				m_iUpperHeight = pnlSeparator.Top + e.Y;
 				if (m_iUpperHeight > C_MAX_UPPER_HEIGHT) m_iUpperHeight = C_MAX_UPPER_HEIGHT;
+				if (m_iUpperHeight < C_MIN_UPPER_HEIGHT) m_iUpperHeight = C_MIN_UPPER_HEIGHT;
 				SetDesktopSize(false);
 			}
 		}
@@ -989,7 +993,7 @@ namespace J_Desktop
 
 		/// <summary>
 		/// The report dialog may reset the counters, so both values are read back from it after it
-		/// closes.
+		/// closes. The session's part stays out of the saved total, which frmDesktop_Closed adds.
 		/// </summary>
 		private void mnuDownloaded_Click(object sender, System.EventArgs e)
 		{
@@ -998,7 +1002,7 @@ namespace J_Desktop
 			frm.TotalSize = GlobalSettings.TotalSize + m_Connection.DownloadedSize;
 			frm.GlobalSettings = GlobalSettings;
 			frm.ShowDialog();
-			GlobalSettings.TotalSize = frm.TotalSize;
+			GlobalSettings.TotalSize = frm.TotalSize - frm.DownloadedSize;
 			m_Connection.DownloadedSize = frm.DownloadedSize;
 			frm.Dispose();
 		}
@@ -1027,7 +1031,7 @@ namespace J_Desktop
 						strToSend = "RCtrl"; break;
 					case Keys.ShiftKey:
 						strToSend = "LShift"; break;
-					case Keys.Alt:
+					case Keys.Menu:
 						strToSend = "LAlt"; break;
 					case Keys.CapsLock:
 						strToSend = "Caps"; break;

@@ -306,12 +306,12 @@ namespace J_Desktop
         private void SaveSettings()
         {
             m_Settings.Username = txtUsername.Text;
-            // The password is stored only when Remember Login is checked. Otherwise an empty
-            // string is saved.
+            // The passwords are stored only when Remember Login is checked. Otherwise empty
+            // strings are saved.
             m_Settings.Password = (chkRemember.Checked ? txtPassword.Text : "");
-            // Convert.ToInt32 throws on empty or non-numeric text, so the port box must hold
-            // digits when the form closes.
-            m_Settings.Port = Convert.ToInt32(txtPort.Text);
+            // A port box that holds no number keeps the port saved before.
+            int iPort;
+            if (Int32.TryParse(txtPort.Text, out iPort)) m_Settings.Port = iPort;
             m_Settings.Server = txtAddress.Text;
             m_Settings.RememberPassword = chkRemember.Checked;
             m_Settings.Resolution = cmbResolution.Text;
@@ -319,7 +319,7 @@ namespace J_Desktop
             m_Settings.Landscape = chkLandscape.Checked;
             m_Settings.MyDesktop = chkMyDesktop.Checked;
             m_Settings.MyDesktopEmail = txtMyDesktopEmail.Text;
-            m_Settings.MyDesktopPassword = txtMyDesktopPassword.Text;
+            m_Settings.MyDesktopPassword = (chkRemember.Checked ? txtMyDesktopPassword.Text : "");
             m_Settings.Save();
         }
 
@@ -335,6 +335,12 @@ namespace J_Desktop
         /// </summary>
         private void butLogin_Click(object sender, EventArgs e)
         {
+            int iPort;
+            if (!Int32.TryParse(txtPort.Text, out iPort))
+            {
+                MessageBox.Show("The port must be a number.", "Login", MessageBoxButtons.OK, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button1);
+                return;
+            }
             string strAddress = txtAddress.Text;
             if (chkMyDesktop.Checked)
             {
@@ -358,7 +364,7 @@ namespace J_Desktop
 
             frmDesktop frm = new frmDesktop();
             frm.Address = strAddress;
-            frm.Port = Convert.ToInt32(txtPort.Text);
+            frm.Port = iPort;
             frm.Username = txtUsername.Text;
             frm.Password = txtPassword.Text;
             frm.DesktopSize = new Size(Convert.ToInt32(arrResolution[0]), Convert.ToInt32(arrResolution[1]));

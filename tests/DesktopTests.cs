@@ -119,13 +119,13 @@ public class DesktopTests : IDisposable
             TextBox text = Ui.Get<TextBox>(desktop, "txtText");
             text.Focus();
             Ui.Toolbar(desktop, "butKeyboard");
-            foreach (Keys key in new[] { Keys.ControlKey, Keys.C })
+            foreach (Keys key in new[] { Keys.ControlKey, Keys.Menu, Keys.C })
             {
                 KeyEventArgs e = new KeyEventArgs(key);
                 Ui.Raise(text, "OnKeyDown", e);
                 Assert.True(e.Handled);
             }
-            Assert.Equal("LCtrl+C", text.Text);
+            Assert.Equal("LCtrl+LAlt+C", text.Text);
             Assert.True(Ui.Get<Microsoft.WindowsCE.Forms.InputPanel>(desktop, "inputPanel1").Enabled);
             Assert.Equal(100, text.Top);
             Ui.Toolbar(desktop, "butKeyboard");
@@ -133,7 +133,7 @@ public class DesktopTests : IDisposable
             Assert.False(Ui.Get<Microsoft.WindowsCE.Forms.InputPanel>(desktop, "inputPanel1").Enabled);
             Assert.Equal(Ui.Get<Panel>(desktop, "pnlSeparator").Bottom, text.Top);
         });
-        Assert.Equal("LCtrl+C", m_Server.Keys);
+        Assert.Equal("LCtrl+LAlt+C", m_Server.Keys);
     }
 
     [Fact]
@@ -186,6 +186,15 @@ public class DesktopTests : IDisposable
         {
             Assert.Equal("remote text", reader.ReadToEnd());
         }
+
+        Connection connection = new Connection("localhost", Ui.CutShortServer(100, (byte)6, 5, new byte[] { 99, 117, 116, 46, 49 }, (byte)7, 50, new byte[10]), Ui.User, Ui.Password);
+        string strShown = "";
+        Ui.FileDialog("Save As", Path.Combine(folder, "cut.1"));
+        Ui.Message("File Download", text => strShown = text);
+        System.Threading.Tasks.Task cut = System.Threading.Tasks.Task.Run(() => connection.RequestDesktop("DF", false));
+        Ui.Until(() => cut.IsCompleted);
+        Ui.Check();
+        Assert.Contains("File download failed.", strShown);
     }
 
     [Fact]
@@ -240,6 +249,14 @@ public class DesktopTests : IDisposable
         Settings settings = Settings.Load();
         Assert.Equal(10.0, settings.CostPerMb);
         Assert.InRange(settings.TotalSize, 1, iTotal);
+
+        int iLastSession = 0;
+        Ui.Login(m_Server, "240x180x16", false, desktop =>
+        {
+            Ui.When<frmReport>(report => iLastSession = report.DownloadedSize);
+            Ui.Menu(desktop, "mnuDownloaded");
+        });
+        Assert.Equal(settings.TotalSize + iLastSession, Settings.Load().TotalSize);
     }
 
     [Fact]
@@ -267,6 +284,11 @@ public class DesktopTests : IDisposable
             Assert.Equal(220, separator.Top);
             Ui.Raise(separator, "OnMouseMove", Ui.Mouse(10, 90));
             Assert.Equal(220, separator.Top);
+
+            Ui.Raise(separator, "OnMouseDown", Ui.Mouse(10, 2));
+            Ui.Raise(separator, "OnMouseMove", Ui.Mouse(10, 24 - 220));
+            Ui.Raise(Ui.Get<Panel>(desktop, "vScroll"), "OnMouseDown", Ui.Mouse(3, 20));
+            Assert.Equal(40, separator.Top);
         });
     }
 

@@ -33,8 +33,7 @@ public class LoginTests
 
         Settings settings = Settings.Load();
         Assert.Equal("", settings.Password);
-        Assert.Equal("mail-pw", settings.MyDesktopPassword);
-        Assert.Contains("bWFpbC1wdw==", File.ReadAllText(SettingsFile));
+        Assert.Equal("", settings.MyDesktopPassword);
 
         login = new frmLogin();
         login.Show();
@@ -49,8 +48,13 @@ public class LoginTests
         Assert.Equal("bob@example.org", Ui.Get<TextBox>(login, "txtMyDesktopEmail").Text);
         Ui.Get<CheckBox>(login, "chkRemember").Checked = true;
         Ui.Get<TextBox>(login, "txtPassword").Text = "pw";
+        Ui.Get<TextBox>(login, "txtMyDesktopPassword").Text = "mail-pw";
+        Ui.Get<TextBox>(login, "txtPort").Text = "";
         login.Close();
         Assert.Equal("pw", Settings.Load().Password);
+        Assert.Equal("mail-pw", Settings.Load().MyDesktopPassword);
+        Assert.Contains("bWFpbC1wdw==", File.ReadAllText(SettingsFile));
+        Assert.Equal(8080, Settings.Load().Port);
     }
 
     [Fact]
@@ -102,6 +106,13 @@ public class LoginTests
         Ui.Click(login, "butLogin");
         Ui.Check();
         Assert.Contains("Failed to connect", strShown);
+        Assert.True(login.Visible);
+
+        Ui.Get<TextBox>(login, "txtPort").Text = "";
+        Ui.Message("Login", text => strShown = text);
+        Ui.Click(login, "butLogin");
+        Ui.Check();
+        Assert.Contains("The port must be a number.", strShown);
         Assert.True(login.Visible);
         login.Close();
     }

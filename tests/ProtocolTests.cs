@@ -1,5 +1,6 @@
 using System;
 using System.Reflection;
+using System.Threading.Tasks;
 using J_Desktop;
 using Xunit;
 
@@ -32,5 +33,10 @@ public class ProtocolTests
         Assert.Equal("Failed to retrieve desktop", ex.Message);
         Assert.Contains("No such session", strShown);
         server.Stop();
+
+        connection = new Connection("localhost", Ui.CutShortServer(100, (byte)3, 50, new byte[10]), Ui.User, Ui.Password);
+        Task cut = Task.Run(() => connection.RequestDesktop("RD", false));
+        Assert.True(((IAsyncResult)cut).AsyncWaitHandle.WaitOne(10000), "an image cut short is waited for forever");
+        Assert.Equal("Connection closed", cut.Exception.InnerException.Message);
     }
 }

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -31,6 +33,36 @@ public static class Ui
         string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
         Directory.CreateDirectory(folder);
         return new DesktopServer(0, User, Password, folder);
+    }
+
+    /// <summary>
+    /// A server on a free loopback port that reads one request, then sends the answer's length
+    /// and items (type byte, then a length and bytes where the item is a byte array) and closes,
+    /// whatever lengths it announced.
+    /// </summary>
+    public static int CutShortServer(int iAnnounced, params object[] items)
+    {
+        TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        Thread thread = new Thread(delegate()
+        {
+            using (TcpClient client = listener.AcceptTcpClient())
+            using (BinaryWriter writer = new BinaryWriter(client.GetStream()))
+            {
+                for (int iHashes = 0; iHashes < 3; ) if (client.GetStream().ReadByte() == '#') iHashes++;
+                writer.Write(iAnnounced);
+                foreach (object item in items)
+                {
+                    if (item is int) writer.Write((int)item);
+                    else if (item is byte[]) writer.Write((byte[])item);
+                    else writer.Write((byte)item);
+                }
+            }
+            listener.Stop();
+        });
+        thread.IsBackground = true;
+        thread.Start();
+        return ((IPEndPoint)listener.LocalEndpoint).Port;
     }
 
     /// <summary>Runs act on the newest shown form that matches, then closes it if it is still open.</summary>
