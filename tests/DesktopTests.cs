@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.IO.Compression;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using DesktopServerStandIn;
 using J_Desktop;
@@ -191,7 +192,7 @@ public class DesktopTests : IDisposable
         string strShown = "";
         Ui.FileDialog("Save As", Path.Combine(folder, "cut.1"));
         Ui.Message("File Download", text => strShown = text);
-        System.Threading.Tasks.Task cut = System.Threading.Tasks.Task.Run(() => connection.RequestDesktop("DF", false));
+        Task cut = Task.Run(() => connection.RequestDesktop("DF", false));
         Ui.Until(() => cut.IsCompleted);
         Ui.Check();
         Assert.Contains("File download failed.", strShown);

@@ -12,6 +12,17 @@ public class LoginTests
         get { return Path.Combine(Path.GetDirectoryName(typeof(Settings).Assembly.Location), "Settings.xml"); }
     }
 
+    /// <summary>Presses Login and returns the text of the message with this caption; the login stays.</summary>
+    private static string LoginMessage(frmLogin login, string strCaption)
+    {
+        string strShown = "";
+        Ui.Message(strCaption, text => strShown = text);
+        Ui.Click(login, "butLogin");
+        Ui.Check();
+        Assert.True(login.Visible);
+        return strShown;
+    }
+
     [Fact]
     public void ClosingTheLoginSavesItsSettingsAndTheNextLoginShowsThem()
     {
@@ -101,19 +112,10 @@ public class LoginTests
         Assert.Contains("Failed to connect", strShown);
 
         server.Stop();
-        strShown = "";
-        Ui.Message("Connection error", text => strShown = text);
-        Ui.Click(login, "butLogin");
-        Ui.Check();
-        Assert.Contains("Failed to connect", strShown);
-        Assert.True(login.Visible);
+        Assert.Contains("Failed to connect", LoginMessage(login, "Connection error"));
 
         Ui.Get<TextBox>(login, "txtPort").Text = "";
-        Ui.Message("Login", text => strShown = text);
-        Ui.Click(login, "butLogin");
-        Ui.Check();
-        Assert.Contains("The port must be a number.", strShown);
-        Assert.True(login.Visible);
+        Assert.Contains("The port must be a number.", LoginMessage(login, "Login"));
         login.Close();
     }
 
@@ -136,12 +138,7 @@ public class LoginTests
         Assert.Matches("POST http://www.service-host.example/General.asmx .*close", server.Discovery[0]);
 
         Ui.Get<TextBox>(login, "txtMyDesktopPassword").Text = "wrong";
-        string strShown = "";
-        Ui.Message("Automatic Discovery", text => strShown = text);
-        Ui.Click(login, "butLogin");
-        Ui.Check();
-        Assert.Contains("Unknown e-mail or password.", strShown);
-        Assert.True(login.Visible);
+        Assert.Contains("Unknown e-mail or password.", LoginMessage(login, "Automatic Discovery"));
         login.Close();
         server.Stop();
     }

@@ -36,7 +36,7 @@ public class ProtocolTests
 
         connection = new Connection("localhost", Ui.CutShortServer(100, (byte)3, 50, new byte[10]), Ui.User, Ui.Password);
         Task cut = Task.Run(() => connection.RequestDesktop("RD", false));
-        Assert.True(((IAsyncResult)cut).AsyncWaitHandle.WaitOne(10000), "an image cut short is waited for forever");
+        Ui.Until(() => cut.IsCompleted);
         Assert.Equal("Connection closed", cut.Exception.InnerException.Message);
     }
 }
