@@ -267,9 +267,9 @@ namespace J_Desktop
 				Int32 idSessionLen = m_strSessionID.Length - 1;
 				for (int i = 0; i < strEncodedText.Length; i = i + 2)
 				{
-					int keygen = (byte)(Int32.Parse(this.m_strSessionID.Substring(i % idSessionLen, 2), System.Globalization.NumberStyles.HexNumber));
+					int keygen = Int32.Parse(m_strSessionID.Substring(i % idSessionLen, 2), System.Globalization.NumberStyles.HexNumber);
 
-					char c = (char)(byte)(Int32.Parse(strEncodedText.Substring(i, 2), System.Globalization.NumberStyles.HexNumber) ^ keygen);
+					char c = (char)(Int32.Parse(strEncodedText.Substring(i, 2), System.Globalization.NumberStyles.HexNumber) ^ keygen);
 
 					strPlainText = strPlainText + c;
 				}
@@ -285,15 +285,10 @@ namespace J_Desktop
 				Int32 idSessionLen = m_strSessionID.Length - 1;
 				for (int i = 0; i < strText.Length; i++)
 				{
-					string str2;
-					int keygen = (byte)(Int32.Parse(this.m_strSessionID.Substring((i * 2) % idSessionLen, 2), System.Globalization.NumberStyles.HexNumber));
+					int keygen = Int32.Parse(m_strSessionID.Substring((i * 2) % idSessionLen, 2), System.Globalization.NumberStyles.HexNumber);
 
-					byte num2 = (byte)((byte)strText[i] ^ keygen);
-					string strX = num2.ToString("X");
-					for (str2 = strX; str2.Length < 2; str2 = "0" + str2)
-					{
-					}
-					strEncoded = strEncoded + str2;
+					byte bEncoded = (byte)((byte)strText[i] ^ keygen);
+					strEncoded = strEncoded + bEncoded.ToString("X2");
 				}
 			}
 			return strEncoded;
