@@ -43,71 +43,71 @@ namespace J_Desktop
         {
             XmlDocument doc = new XmlDocument();
 
-            Settings m_Settings = new Settings();
+            Settings settings = new Settings();
 
             try
             {
                 //Load the file into the document
-                doc.Load(m_Settings.SettingsPath);
+                doc.Load(settings.SettingsPath);
 
                 //Read the settings below the root node
-                XmlNode packet = doc.ChildNodes[0];
-                if (packet == null)
-                    return m_Settings;
+                XmlNode loginNode = doc.ChildNodes[0];
+                if (loginNode == null)
+                    return settings;
 
-                for (int i = 0; i < packet.ChildNodes.Count; i++)
+                for (int i = 0; i < loginNode.ChildNodes.Count; i++)
                 {
-                    XmlNode node = packet.ChildNodes[i];
+                    XmlNode node = loginNode.ChildNodes[i];
                     switch (node.Name)
                     {
                         case "Username":
-                            m_Settings.Username = node.InnerText;
+                            settings.Username = node.InnerText;
                             break;
 
                         case "Password":
-                            m_Settings.Password = Decrypt(node.InnerText);
+                            settings.Password = Decrypt(node.InnerText);
                             break;
 
                         case "MyDesktopEmail":
-                            m_Settings.MyDesktopEmail = node.InnerText;
+                            settings.MyDesktopEmail = node.InnerText;
                             break;
 
                         case "MyDesktopPassword":
-                            m_Settings.MyDesktopPassword = Decrypt(node.InnerText);
+                            settings.MyDesktopPassword = Decrypt(node.InnerText);
                             break;
 
                         case "RememberPassword":
-                            m_Settings.RememberPassword = Convert.ToBoolean(node.InnerText);
+                            settings.RememberPassword = Convert.ToBoolean(node.InnerText);
                             break;
 
                         case "Resolution":
-                            m_Settings.Resolution = node.InnerText;
+                            settings.Resolution = node.InnerText;
                             break;
                         case "Server":
-                            m_Settings.Server = node.InnerText;
+                            settings.Server = node.InnerText;
                             break;
 
                         case "Port":
-                            m_Settings.Port = Convert.ToInt32(node.InnerText);
+                            settings.Port = Convert.ToInt32(node.InnerText);
                             break;
                         case "CostPerMb":
-                            m_Settings.CostPerMb = Convert.ToDouble(node.InnerText);
+                            settings.CostPerMb = Convert.ToDouble(node.InnerText);
                             break;
 
                         case "TotalSize":
-                            m_Settings.TotalSize = Convert.ToInt32(node.InnerText);
+                            settings.TotalSize = Convert.ToInt32(node.InnerText);
                             break;
 
                         case "HomeResolution":
-                            m_Settings.HomeResolution = node.InnerText;
+                            settings.HomeResolution = node.InnerText;
                             break;
 
                         case "Landscape":
-                            m_Settings.Landscape = Convert.ToBoolean(node.InnerText);
+                            settings.Landscape = Convert.ToBoolean(node.InnerText);
                             break;
 
                         case "MyDesktop":
-                            m_Settings.MyDesktop = Convert.ToBoolean(node.InnerText);
+                            settings.MyDesktop = Convert.ToBoolean(node.InnerText);
                             break;
                     }
                 }
@@ -117,7 +117,7 @@ namespace J_Desktop
 
             }
 
-            return m_Settings;
+            return settings;
 
         }
 
