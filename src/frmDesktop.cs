@@ -836,9 +836,7 @@ namespace J_Desktop
 
 		private void hScroll_MouseDown(object sender, System.Windows.Forms.MouseEventArgs e)
 		{
-			// The offset uses vCursor.Width. Both cursors are sized square to 12 px in
-			// SetDesktopSize, so the result is the same.
-			int x = e.X - vCursor.Width;
+			int x = e.X - hCursor.Width;
 			if (x < 0) x = 0;
 			if (x > hScroll.Width - hCursor.Width) x = hScroll.Width - hCursor.Width;
 			m_hScrollValue = x * m_hScrollMaximum / (hScroll.Width - hCursor.Width);
