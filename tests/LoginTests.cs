@@ -62,10 +62,11 @@ public class LoginTests
         Ui.Get<TextBox>(login, "txtMyDesktopPassword").Text = "mail-pw";
         Ui.Get<TextBox>(login, "txtPort").Text = "";
         login.Close();
-        Assert.Equal("pw", Settings.Load().Password);
-        Assert.Equal("mail-pw", Settings.Load().MyDesktopPassword);
+        settings = Settings.Load();
+        Assert.Equal("pw", settings.Password);
+        Assert.Equal("mail-pw", settings.MyDesktopPassword);
         Assert.Contains("bWFpbC1wdw==", File.ReadAllText(SettingsFile));
-        Assert.Equal(8080, Settings.Load().Port);
+        Assert.Equal(8080, settings.Port);
     }
 
     [Fact]

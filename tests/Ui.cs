@@ -37,8 +37,8 @@ public static class Ui
 
     /// <summary>
     /// A server on a free loopback port that reads one request, then sends the answer's length
-    /// and items (type byte, then a length and bytes where the item is a byte array) and closes,
-    /// whatever lengths it announced.
+    /// and the items as they are (each a byte, an int or a byte array) and closes, whatever
+    /// lengths it announced.
     /// </summary>
     public static int CutShortServer(int iAnnounced, params object[] items)
     {
